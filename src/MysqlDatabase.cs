@@ -21,7 +21,17 @@ namespace XSearchLib.Utility
 
             // Runs during construction, so every MysqlDatabase opens and closes a connection
             // before the caller gets it.
-            createMaildataTable();
+            try
+            {
+                createMaildataTable();
+            }
+            catch
+            {
+                // A failed table check or create must not leave the connection open, as the caller
+                // never gets this object to close it.
+                closeConnection();
+                throw;
+            }
 
         }
 

@@ -49,6 +49,13 @@ namespace XSearchLib.Tests
             Assert.True(answering(DialogResult.Yes, () => new MysqlDatabase()));
             Assert.Equal("maildata", sql("show tables like 'maildata'"));
             Assert.False(answering(DialogResult.No, () => new MysqlDatabase()));
+
+            // With no database chosen the server refuses the table listing; the connection must not stay open.
+            setting("DATABASE_MYSQL_DATABASE", "");
+            string count = "select count(*) from information_schema.processlist where user = 'xsearch'";
+            object open = sql(count);
+            Assert.Throws<MySqlException>(() => new MysqlDatabase());
+            Assert.Equal(open, sql(count));
         }
 
         [Fact]

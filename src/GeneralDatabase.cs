@@ -19,7 +19,6 @@ namespace XSearchLib.Utility
             ModifyRegistry mr = new ModifyRegistry();
             mr.BaseRegistryKey = Microsoft.Win32.Registry.CurrentUser;
             mr.SubKey = "software\\TalreVo\\XOutlookSearch";
-            mr.Read("DATABASE_TYPE");
             // Only the exact value "2" selects MySQL; any other value, or none, falls back to the
             // local Access file.
             if (mr.Read("DATABASE_TYPE") == "2")

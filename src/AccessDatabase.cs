@@ -122,20 +122,20 @@ namespace XSearchLib.Utility
 
             Assembly asm = Assembly.GetEntryAssembly();
             string baseFile = Path.GetDirectoryName(asm.Location) + "\\indexdata.mdb";
-            string baseFile2 = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\indexdata.mdb";
+            string userFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\indexdata.mdb";
 
             // The file is copied only once; later runs keep the user's copy and never see updates
             // to the shipped one.
-            if (!File.Exists(baseFile2)) {
+            if (!File.Exists(userFile)) {
 
                 
                 // The template must sit next to the entry executable, or the copy throws
                 // FileNotFoundException.
-                File.Copy(baseFile, baseFile2);
+                File.Copy(baseFile, userFile);
 
             }
             
-            return baseFile2;
+            return userFile;
        
 
         }
